@@ -206,3 +206,12 @@ internal static class NetConfigStatusTextBuilder
         return builder.ToString();
     }
 }
+
+internal static class NetConfigApplySummaryBuilder
+{
+    public static string Build(string connectionId, NetConfigInput input)
+    {
+        var description = NetConfigFacade.Describe(input.IpMode, input.DnsMode, input.IpInput, input.DnsInput);
+        return $"正在应用到网卡 {connectionId}: {description}" + Environment.NewLine;
+    }
+}

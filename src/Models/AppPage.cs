@@ -1,0 +1,9 @@
+namespace Netkiton.Models;
+
+public enum AppPage
+{
+    NetConfig,
+    Route,
+    Ping,
+    Subnet
+}
