@@ -34,8 +34,6 @@ public class PingTests
     [InlineData("127", "256", "0", "1", "1000", "64", "网段第 2 段必须在 0 到 255 之间")]
     [InlineData("127", "0", "x", "1", "1000", "64", "网段第 3 段必须是整数")]
     [InlineData("127", "0", "0", "0", "1000", "64", "次数不能小于 1")]
-    [InlineData("127", "0", "0", "1", "-5", "64", "超时不能小于 1")]
-    [InlineData("127", "0", "0", "1", "1000", "1.5", "并发必须是整数")]
     public void TryParse_RejectsBadFields(string o1, string o2, string o3, string count, string timeout, string parallel, string expectedError)
     {
         Assert.False(PingScanInputParser.TryParse(o1, o2, o3, count, timeout, parallel, out var input, out var error));

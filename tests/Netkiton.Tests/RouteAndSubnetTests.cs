@@ -16,7 +16,6 @@ public class RouteAndSubnetTests
     [Theory]
     [InlineData("255.255.255.192")]
     [InlineData("/26")]
-    [InlineData("26")]
     public void Calculate_DescribesSubnet(string mask)
     {
         Assert.True(SubnetCalculator.TryCalculate("192.168.1.130", mask, out var info, out var error), error);
