@@ -10,6 +10,7 @@ public partial class NetConfigView : UserControl
 {
     private readonly NetworkAdapterQueryService _networkService = new();
     private bool _showAllAdapters = false;
+    private int _adapterLoadVersion;
 
     public NetConfigView()
     {
@@ -33,8 +34,15 @@ public partial class NetConfigView : UserControl
     {
         try
         {
+            var loadVersion = ++_adapterLoadVersion;
             BeginAdapterLoad();
             var adapters = await _networkService.GetAllAdaptersAsync(_showAllAdapters);
+            // A newer load started while this one ran; only its list matches the current filter.
+            if (loadVersion != _adapterLoadVersion)
+            {
+                return;
+            }
+
             DisplayAdapters(adapters);
         }
         catch (Exception ex)
