@@ -37,7 +37,7 @@ public partial class NetConfigView : UserControl
             var loadVersion = ++_adapterLoadVersion;
             BeginAdapterLoad();
             var adapters = await _networkService.GetAllAdaptersAsync(_showAllAdapters);
-            // A newer load started while this one ran; only its list matches the current filter.
+            // If a newer load started while this one ran, only its list matches the current filter.
             if (loadVersion != _adapterLoadVersion)
             {
                 return;
