@@ -15,37 +15,37 @@ namespace Netkiton.Views
 {
     public static class PingCellActions
     {
-        public static System.Windows.Controls.ContextMenu CreateContextMenu(
+        public static ContextMenu CreateContextMenu(
             string ip,
-            System.Func<System.Threading.Tasks.Task> retryAsync,
-            System.Action copySingleIp,
-            System.Action copyOnlineIps,
-            System.Action copyOfflineIps,
-            System.Action copyAllIps)
+            Func<Task> retryAsync,
+            Action copySingleIp,
+            Action copyOnlineIps,
+            Action copyOfflineIps,
+            Action copyAllIps)
         {
-            var contextMenu = new System.Windows.Controls.ContextMenu();
+            var contextMenu = new ContextMenu();
 
-            var retryItem = new System.Windows.Controls.MenuItem { Header = $"重试该 IP ({ip})" };
+            var retryItem = new MenuItem { Header = $"重试该 IP ({ip})" };
             // The async click handler awaits the retry; RetrySingleIpAsync catches its own
             // exceptions, so none escape this handler.
             retryItem.Click += async (s, e) => await retryAsync();
             contextMenu.Items.Add(retryItem);
 
-            contextMenu.Items.Add(new System.Windows.Controls.Separator());
+            contextMenu.Items.Add(new Separator());
 
-            var copySingleItem = new System.Windows.Controls.MenuItem { Header = "复制该 IP" };
+            var copySingleItem = new MenuItem { Header = "复制该 IP" };
             copySingleItem.Click += (s, e) => copySingleIp();
             contextMenu.Items.Add(copySingleItem);
 
-            var copyOnlineItem = new System.Windows.Controls.MenuItem { Header = "复制所有在线的 IP" };
+            var copyOnlineItem = new MenuItem { Header = "复制所有在线的 IP" };
             copyOnlineItem.Click += (s, e) => copyOnlineIps();
             contextMenu.Items.Add(copyOnlineItem);
 
-            var copyOfflineItem = new System.Windows.Controls.MenuItem { Header = "复制所有离线的 IP" };
+            var copyOfflineItem = new MenuItem { Header = "复制所有离线的 IP" };
             copyOfflineItem.Click += (s, e) => copyOfflineIps();
             contextMenu.Items.Add(copyOfflineItem);
 
-            var copyAllItem = new System.Windows.Controls.MenuItem { Header = "复制所有的 IP" };
+            var copyAllItem = new MenuItem { Header = "复制所有的 IP" };
             copyAllItem.Click += (s, e) => copyAllIps();
             contextMenu.Items.Add(copyAllItem);
 
@@ -60,7 +60,7 @@ namespace Netkiton.Views
         {
             try
             {
-                System.Windows.Clipboard.SetText(text);
+                Clipboard.SetText(text);
                 return true;
             }
             catch
@@ -109,19 +109,19 @@ namespace Netkiton.Views
 
         public static void ShowDetails(PingCellViewModel cell)
         {
-            System.Windows.MessageBox.Show(BuildDetailText(cell), "IP 详细信息", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+            MessageBox.Show(BuildDetailText(cell), "IP 详细信息", MessageBoxButton.OK, MessageBoxImage.Information);
         }
     }
 
     public static class PingCellStateApplier
     {
-        public static void ApplyProgressState(PingCellViewModel cell, PingScanProgressState progressState, System.Windows.Media.Brush successBrush, System.Windows.Media.Brush failedBrush)
+        public static void ApplyProgressState(PingCellViewModel cell, PingScanProgressState progressState, Brush successBrush, Brush failedBrush)
         {
             // Clearing IsScanning first stops the blink timer from repainting this cell; the
             // border is then reset to the idle transparent, 1-pixel look.
             cell.IsScanning = false;
-            cell.BorderBrush = System.Windows.Media.Brushes.Transparent;
-            cell.BorderThickness = new System.Windows.Thickness(1);
+            cell.BorderBrush = Brushes.Transparent;
+            cell.BorderThickness = new Thickness(1);
             cell.Background = progressState.IsOnline ? successBrush : failedBrush;
             cell.Tooltip = progressState.Tooltip;
             cell.HasResult = true;
@@ -132,11 +132,11 @@ namespace Netkiton.Views
         /// Mirrors ApplyProgressState for a single retry result, deriving online state and tooltip
         /// from the raw PingResult.
         /// </summary>
-        public static void ApplyPingResult(PingCellViewModel cell, PingResult result, System.Windows.Media.Brush successBrush, System.Windows.Media.Brush failedBrush)
+        public static void ApplyPingResult(PingCellViewModel cell, PingResult result, Brush successBrush, Brush failedBrush)
         {
             cell.IsScanning = false;
-            cell.BorderBrush = System.Windows.Media.Brushes.Transparent;
-            cell.BorderThickness = new System.Windows.Thickness(1);
+            cell.BorderBrush = Brushes.Transparent;
+            cell.BorderThickness = new Thickness(1);
             cell.Background = result.Success ? successBrush : failedBrush;
             cell.Tooltip = PingScanStatusTracker.BuildTooltip(result);
             cell.HasResult = true;
@@ -155,7 +155,7 @@ namespace Netkiton.Views
             CellByIp = cellByIp;
         }
 
-        public static PingScanGridState Create(PingScanRange range, System.Windows.Media.Brush idleBrush)
+        public static PingScanGridState Create(PingScanRange range, Brush idleBrush)
         {
             var cells = new List<PingCellViewModel>(range.HostCount);
             // Address lookups ignore case, matching the view's own map, so keys from progress
@@ -170,8 +170,8 @@ namespace Netkiton.Views
                     LastOctet = i + 1,
                     Background = idleBrush,
                     Tooltip = $"{ip}\n尚未开始",
-                    BorderBrush = System.Windows.Media.Brushes.Transparent,
-                    BorderThickness = new System.Windows.Thickness(1),
+                    BorderBrush = Brushes.Transparent,
+                    BorderThickness = new Thickness(1),
                     IsScanning = true
                 };
                 cells.Add(cell);
@@ -184,34 +184,34 @@ namespace Netkiton.Views
         }
     }
 
-    public partial class PingView : System.Windows.Controls.UserControl
+    public partial class PingView : UserControl
     {
         private readonly PingService _pingService = new();
-        private readonly System.Collections.ObjectModel.ObservableCollection<PingCellViewModel> _cells = new();
-        private readonly System.Collections.Generic.Dictionary<string, PingCellViewModel> _cellByIp = new(StringComparer.OrdinalIgnoreCase);
+        private readonly ObservableCollection<PingCellViewModel> _cells = new();
+        private readonly Dictionary<string, PingCellViewModel> _cellByIp = new(StringComparer.OrdinalIgnoreCase);
 
-        private static readonly System.Windows.Media.Brush IdleBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(60, 60, 60));
-        private static readonly System.Windows.Media.Brush SuccessBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(63, 139, 103));
-        private static readonly System.Windows.Media.Brush FailedBrush = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(178, 34, 34));
+        private static readonly Brush IdleBrush = new SolidColorBrush(Color.FromRgb(60, 60, 60));
+        private static readonly Brush SuccessBrush = new SolidColorBrush(Color.FromRgb(63, 139, 103));
+        private static readonly Brush FailedBrush = new SolidColorBrush(Color.FromRgb(178, 34, 34));
 
-        private static readonly System.Windows.Media.Brush ScanningBorderBrush1 = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(255, 220, 0));
-        private static readonly System.Windows.Media.Brush ScanningBorderBrush2 = new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromRgb(200, 160, 0));
+        private static readonly Brush ScanningBorderBrush1 = new SolidColorBrush(Color.FromRgb(255, 220, 0));
+        private static readonly Brush ScanningBorderBrush2 = new SolidColorBrush(Color.FromRgb(200, 160, 0));
 
-        private System.Threading.CancellationTokenSource? _cts;
+        private CancellationTokenSource? _cts;
         private PingScanStatusTracker? _scanStatusTracker;
         private bool _isRunning;
-        private readonly System.Windows.Threading.DispatcherTimer _blinkTimer;
+        private readonly DispatcherTimer _blinkTimer;
         private bool _blinkToggle;
 
         public PingView()
         {
             InitializeComponent();
             CellsItemsControl.ItemsSource = _cells;
-            _blinkTimer = new System.Windows.Threading.DispatcherTimer { Interval = System.TimeSpan.FromMilliseconds(333) };
+            _blinkTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(333) };
             _blinkTimer.Tick += BlinkTimer_Tick;
         }
 
-        private async void StartButton_OnClick(object sender, System.Windows.RoutedEventArgs e)
+        private async void StartButton_OnClick(object sender, RoutedEventArgs e)
         {
             // Guards against a second click arriving before the Start button is disabled below.
             if (_isRunning)
@@ -229,7 +229,7 @@ namespace Netkiton.Views
                     out var input,
                     out var error))
             {
-                AppendLog(error + System.Environment.NewLine);
+                AppendLog(error + Environment.NewLine);
                 return;
             }
 
@@ -239,15 +239,15 @@ namespace Netkiton.Views
             var scanStatusTracker = InitializeScanState(range);
 
             _isRunning = true;
-            _cts = new System.Threading.CancellationTokenSource();
+            _cts = new CancellationTokenSource();
             SummaryText.Text = scanStatusTracker.BuildStartSummary(range);
-            AppendLog(scanStatusTracker.BuildStartLog(input) + System.Environment.NewLine);
+            AppendLog(scanStatusTracker.BuildStartLog(input) + Environment.NewLine);
 
             TotalCountText.Text = range.HostCount.ToString();
             StartButton.IsEnabled = false;
             StopButton.IsEnabled = true;
 
-            var progress = new System.Progress<PingProgress>(OnPingProgress);
+            var progress = new Progress<PingProgress>(OnPingProgress);
 
             _blinkToggle = false;
             _blinkTimer.Start();
@@ -264,10 +264,10 @@ namespace Netkiton.Views
 
                 SummaryText.Text = scanStatusTracker.BuildCompletedSummary(range);
             }
-            catch (System.OperationCanceledException)
+            catch (OperationCanceledException)
             {
                 SummaryText.Text = "已停止 Ping。";
-                AppendLog("用户已停止 Ping。" + System.Environment.NewLine);
+                AppendLog("用户已停止 Ping。" + Environment.NewLine);
             }
             finally
             {
@@ -285,7 +285,7 @@ namespace Netkiton.Views
             }
         }
 
-        private void StopButton_OnClick(object sender, System.Windows.RoutedEventArgs e)
+        private void StopButton_OnClick(object sender, RoutedEventArgs e)
         {
             _cts?.Cancel();
         }
@@ -340,13 +340,13 @@ namespace Netkiton.Views
             });
         }
 
-        private void BlinkTimer_Tick(object? sender, System.EventArgs e)
+        private void BlinkTimer_Tick(object? sender, EventArgs e)
         {
             _blinkToggle = !_blinkToggle;
             var brush = _blinkToggle ? ScanningBorderBrush1 : ScanningBorderBrush2;
             // Thickness alternates between 3 and 1.5 each tick, so at 333 ms a full blink cycle is
             // about two thirds of a second.
-            var thickness = _blinkToggle ? new System.Windows.Thickness(3) : new System.Windows.Thickness(1.5);
+            var thickness = _blinkToggle ? new Thickness(3) : new Thickness(1.5);
             // Only cells still marked IsScanning blink; applying a result clears the flag, so a
             // finished cell keeps its final transparent border and is no longer touched.
             foreach (var cell in _cells.Where(c => c.IsScanning))
@@ -356,11 +356,11 @@ namespace Netkiton.Views
             }
         }
 
-        private async System.Threading.Tasks.Task RetrySingleIpAsync(string ip)
+        private async Task RetrySingleIpAsync(string ip)
         {
             try
             {
-                AppendLog($"正在重试 {ip} ..." + System.Environment.NewLine);
+                AppendLog($"正在重试 {ip} ..." + Environment.NewLine);
                 // Retries always use 4 pings with a 1000 ms timeout, independent of the values
                 // typed for the last scan, and may run while a full scan is still in progress.
                 var result = await _pingService.PingHostAsync(ip, 4, 1000);
@@ -374,17 +374,17 @@ namespace Netkiton.Views
 
                 // The tooltip's line breaks are flattened to " | " so the result fits on one log
                 // line.
-                AppendLog($"重试结果: {PingScanStatusTracker.BuildTooltip(result).Replace("\n", " | ")}" + System.Environment.NewLine);
+                AppendLog($"重试结果: {PingScanStatusTracker.BuildTooltip(result).Replace("\n", " | ")}" + Environment.NewLine);
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
-                AppendLog($"重试 {ip} 失败: {ex.Message}" + System.Environment.NewLine);
+                AppendLog($"重试 {ip} 失败: {ex.Message}" + Environment.NewLine);
             }
         }
 
-        private void CellBorder_OnMouseRightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void CellBorder_OnMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            if (sender is not System.Windows.Controls.Border border || border.DataContext is not PingCellViewModel cell)
+            if (sender is not Border border || border.DataContext is not PingCellViewModel cell)
             {
                 return;
             }
@@ -404,17 +404,17 @@ namespace Netkiton.Views
             contextMenu.IsOpen = true;
         }
 
-        private void CopyIps(System.Func<PingCellViewModel, bool> predicate)
+        private void CopyIps(Func<PingCellViewModel, bool> predicate)
         {
             if (PingCellActions.TryCopyIps(_cells, predicate, out var copiedCount))
             {
-                AppendLog($"已复制 {copiedCount} 个 IP 到剪贴板。" + System.Environment.NewLine);
+                AppendLog($"已复制 {copiedCount} 个 IP 到剪贴板。" + Environment.NewLine);
             }
         }
 
-        private void CellBorder_OnMouseLeftButtonDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        private void CellBorder_OnMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            if (sender is not System.Windows.Controls.Border border || border.DataContext is not PingCellViewModel cell)
+            if (sender is not Border border || border.DataContext is not PingCellViewModel cell)
             {
                 return;
             }
